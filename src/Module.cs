@@ -133,8 +133,10 @@ internal unsafe partial class Module {
     /// </summary>
     public static unsafe int WinMain(HINSTANCE__* hInstance, HINSTANCE__* hPrevInstance, sbyte* lpCmdLine, int nCmdShow) {
         // Windows Forms needs a single-threaded apartment, so this must be set before
-        // Application.Run creates the form.
-        System.Threading.Thread.CurrentThread.ApartmentState = ApartmentState.STA;
+        // Application.Run creates the form, unless the thread already has one.
+        if (Thread.CurrentThread.GetApartmentState() != ApartmentState.STA) {
+            System.Threading.Thread.CurrentThread.ApartmentState = ApartmentState.STA;
+        }
         System.Windows.Forms.Application.Run(new Form1());
         if (w != null) {
             StartPlay(w);

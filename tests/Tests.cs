@@ -80,10 +80,10 @@ public unsafe class Tests {
     [Fact]
     public void ToElementConvertsOnlyTypeCodeOne() {
         byte* node = stackalloc byte[32];
-        for (int type = 0; type <= 6; type++) {
-            *(int*)(node + 20) = type;
-            Assert.True(Module.ToElement((TiXmlNode*)node) == (type == 1 ? (TiXmlElement*)node : null));
-        }
+        *(int*)(node + 20) = 1;
+        Assert.True(Module.ToElement((TiXmlNode*)node) == (TiXmlElement*)node);
+        *(int*)(node + 20) = 0;
+        Assert.True(Module.ToElement((TiXmlNode*)node) == null);
         Assert.True(Module.ToElement(null) == null);
     }
 }

@@ -9,19 +9,19 @@ using VJPlayer;
 internal unsafe partial class Module {
 
     [SuppressUnmanagedCodeSecurity, DllImport("VJPlayer.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true, EntryPoint = "??2@YAPAXI@Z")]
-    public static extern unsafe void* @new(uint p0);
+    public static extern unsafe void* @new(uint size);
     [SuppressUnmanagedCodeSecurity, DllImport("VJPlayer.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true, EntryPoint = "strlen")]
-    public static extern unsafe uint strlen(sbyte* p0);
+    public static extern unsafe uint strlen(sbyte* str);
     [SuppressUnmanagedCodeSecurity, DllImport("VJPlayer.dll", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true, EntryPoint = "??1CVJPlayer@@QAE@XZ")]
-    public static extern unsafe void DestroyPlayer(CVJPlayer* p0);
+    public static extern unsafe void DestroyPlayer(CVJPlayer* player);
     [SuppressUnmanagedCodeSecurity, DllImport("VJPlayer.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true, EntryPoint = "??3@YAXPAX@Z")]
-    public static extern unsafe void delete(void* p0);
+    public static extern unsafe void delete(void* memory);
     [SuppressUnmanagedCodeSecurity, DllImport("VJPlayer.dll", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true, EntryPoint = "??1TiXmlText@@UAE@XZ")]
     public static extern unsafe void DestroyText(TiXmlText* p0, TiXmlText* p1);
     [SuppressUnmanagedCodeSecurity, DllImport("VJPlayer.dll", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true, EntryPoint = "?FirstChild@TiXmlNode@@QBEPAV1@XZ")]
     public static extern unsafe TiXmlNode* FirstChild(TiXmlNode* p0, int p1);
     [SuppressUnmanagedCodeSecurity, DllImport("VJPlayer.dll", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true, EntryPoint = "??1TiXmlNode@@UAE@XZ")]
-    public static extern unsafe void DestroyNode(TiXmlNode* p0);
+    public static extern unsafe void DestroyNode(TiXmlNode* node);
     [SuppressUnmanagedCodeSecurity, DllImport("VJPlayer.dll", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true, EntryPoint = "??1TiXmlUnknown@@UAE@XZ")]
     public static extern unsafe void DestroyUnknown(TiXmlUnknown* p0, TiXmlUnknown* p1);
     /// <summary>
@@ -29,31 +29,31 @@ internal unsafe partial class Module {
     /// </summary>
     [SuppressUnmanagedCodeSecurity, DllImport("VJPlayer.dll", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true, EntryPoint = "?Initialize@CVJPlayer@@QAE_NPAD0MPA_N1111@Z")]
     [return: MarshalAs(UnmanagedType.U1)]
-    public static extern unsafe bool InitializePlayer(CVJPlayer* p0, sbyte* p1, sbyte* p2, float p3, [MarshalAs(UnmanagedType.U1)] bool p4, [MarshalAs(UnmanagedType.U1)] bool p5, [MarshalAs(UnmanagedType.U1)] bool p6, [MarshalAs(UnmanagedType.U1)] bool p7);
+    public static extern unsafe bool InitializePlayer(CVJPlayer* player, sbyte* show, sbyte* media, float bpm, [MarshalAs(UnmanagedType.U1)] bool fullScreen, [MarshalAs(UnmanagedType.U1)] bool vSync, [MarshalAs(UnmanagedType.U1)] bool loop, [MarshalAs(UnmanagedType.U1)] bool mute);
     /// <summary>
     /// This is the ANSI entry point, so both strings must be single-byte and null-terminated.
     /// </summary>
     [SuppressUnmanagedCodeSecurity, DllImport("USER32", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, PreserveSig = true, EntryPoint = "MessageBoxA")]
-    public static extern unsafe int MessageBoxA(HWND__* p0, sbyte* p1, sbyte* p2, uint p3);
+    public static extern unsafe int MessageBoxA(HWND__* window, sbyte* text, sbyte* caption, uint type);
     [SuppressUnmanagedCodeSecurity, DllImport("VJPlayer.dll", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true, EntryPoint = "?SafeInteger@CVJPlayer@@QAEHPAD0H@Z")]
-    public static extern unsafe int SafeInteger(TiXmlElement* p0, sbyte* p1, int p2);
+    public static extern unsafe int SafeInteger(TiXmlElement* element, sbyte* name, int defaultValue);
     [SuppressUnmanagedCodeSecurity, DllImport("VJPlayer.dll", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true, EntryPoint = "?SafeFloat@CVJPlayer@@QAEMPAD0M@Z")]
-    public static extern unsafe float SafeFloat(TiXmlElement* p0, sbyte* p1, float p2);
+    public static extern unsafe float SafeFloat(TiXmlElement* element, sbyte* name, float defaultValue);
     [SuppressUnmanagedCodeSecurity, DllImport("VJPlayer.dll", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true, EntryPoint = "?SafeString@CVJPlayer@@QAEPADPAD00@Z")]
-    public static extern unsafe sbyte* SafeString(TiXmlElement* p0, sbyte* p1, sbyte* p2);
+    public static extern unsafe sbyte* SafeString(TiXmlElement* element, sbyte* name, sbyte* defaultValue);
     [SuppressUnmanagedCodeSecurity, DllImport("VJPlayer.dll", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true, EntryPoint = "?FirstChild@TiXmlNode@@QBEPAV1@PBD@Z")]
-    public static extern unsafe TiXmlNode* FirstChildNamed(TiXmlNode* p0, sbyte* p1);
+    public static extern unsafe TiXmlNode* FirstChildNamed(TiXmlNode* parent, sbyte* name);
     [SuppressUnmanagedCodeSecurity, DllImport("VJPlayer.dll", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true, EntryPoint = "?SetCondenseWhiteSpace@TiXmlDocument@@QAE_N_N@Z")]
     [return: MarshalAs(UnmanagedType.U1)]
     public static extern unsafe bool SetCondenseWhiteSpace(TiXmlDocument* p0, int p1);
     [SuppressUnmanagedCodeSecurity, DllImport("VJPlayer.dll", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true, EntryPoint = "??4TiXmlDocument@@QAEAAV0@ABV0@@Z")]
     [SpecialName]
-    public static extern unsafe TiXmlDocument* AssignDocument(TiXmlDocument* p0, sbyte* p1);
+    public static extern unsafe TiXmlDocument* AssignDocument(TiXmlDocument* document, sbyte* text);
     [SuppressUnmanagedCodeSecurity, DllImport("VJPlayer.dll", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true, EntryPoint = "?StopPlay@CVJPlayer@@QAE_NXZ")]
     [return: MarshalAs(UnmanagedType.U1)]
-    public static extern unsafe bool StopPlay(CVJPlayer* p0);
+    public static extern unsafe bool StopPlay(CVJPlayer* player);
     [SuppressUnmanagedCodeSecurity, DllImport("VJPlayer.dll", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true, EntryPoint = "?StartPlay@CVJPlayer@@QAEXXZ")]
-    public static extern unsafe void StartPlay(CVJPlayer* p0);
+    public static extern unsafe void StartPlay(CVJPlayer* player);
     [SuppressUnmanagedCodeSecurity, DllImport("VJPlayer.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true, EntryPoint = "_WinMainCRTStartup")]
     public static extern uint _WinMainCRTStartup();
     /// <summary>

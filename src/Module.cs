@@ -108,16 +108,14 @@ internal unsafe partial class Module {
         return *(int*)((nint)node + 20);
     }
     public static unsafe TiXmlElement* ToElement(TiXmlNode* node) {
-        TiXmlNode* result;
         // Only type code 1 converts. A null node or any other type gives null, so callers must
         // check the result.
         if (node != null && *(int*)((nint)node + 20) == 1) {
-            result = node;
+            return (TiXmlElement*)node;
         }
         else {
-            result = null;
+            return null;
         }
-        return (TiXmlElement*)result;
     }
     /// <summary>
     /// Only the first 4 bytes are copied.
@@ -145,11 +143,10 @@ internal unsafe partial class Module {
             while (!StopPlay(w)) {
             }
             if (w != null) {
-                // The pointer is kept because the destructor releases only what the engine owns,
+                // The destructor releases only what the engine owns,
                 // and delete then releases the object's own memory.
-                CVJPlayer* player = w;
                 DestroyPlayer(w);
-                delete((void*)player);
+                delete(w);
                 // Clearing w means later null checks never see the freed engine.
                 w = null;
             }
@@ -163,8 +160,8 @@ internal unsafe partial class Module {
     public static unsafe void* DeletePlayer(CVJPlayer* player, uint flags) {
         DestroyPlayer(player);
         if ((flags & 1) != 0) {
-            delete((void*)player);
+            delete(player);
         }
-        return (void*)player;
+        return player;
     }
 }
